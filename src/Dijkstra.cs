@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Dijkstra {
+
+    List<DijkstraNode> toExploreList = new List<DijkstraNode>();
+    List<DijkstraNode> shortestPathTree = new List<DijkstraNode>();
+
+    public class DijkstraNode
+    {
+        public Nation n;
+        public DijkstraNode nodeUsedToReachThisNode;
+        public float g;
+
+        public DijkstraNode(Nation n)
+        {
+            this.n = n;
+        }
+    }
+
+    private List<Nation> ReconstructPath(DijkstraNode endNode)
+    {
+        List<Nation> path = new List<Nation>(10);
+        DijkstraNode current = endNode;
+        do
+        {
+            path.Add(current.n);
+            current = current.nodeUsedToReachThisNode;
+        } while (current != null);
+
+        return path;
+    }
+
+    private DijkstraNode FindDijkstraNodeWithNation(Nation nation, List<DijkstraNode> list)
+    {
+        foreach (DijkstraNode dijkstraNode in list)
+        {
+            if (dijkstraNode.n == nation)
+            {
+                return dijkstraNode;
+            }
+        }
+        
+        return null;
+    }
+
+    public List<Nation> PathToNation(Nation destination, Player player)
+    {
+        toExploreList.Clear();
+        shortestPathTree.Clear();
+
+        DijkstraNode dijkstraNode = new DijkstraNode(destination);
+
+        toExploreList.Add(dijkstraNode);
+        while (toExploreList.Count > 0)
+        {
+            DijkstraNode topNode = toExploreList[0];
+
+            if (topNode.n.Owner == player)
+            {
+                return ReconstructPath(topNode);
+            }
+
+            toExploreList.Remove(topNode);
+            shortestPathTree.Add(topNode);
+
+            foreach(Nation connection in topNode.n.connections)
+            {
+                Nation realConnection = connection;
+                DijkstraNode connectionDijkstraNode = FindDijkstraNodeWithNation(realConnection, shortestPathTree);
+                if (connectionDijkstraNode != null)
+                {
+                    continue;
+                }
+
+                connectionDijkstraNode = FindDijkstraNodeWithNation(realConnection, toExploreList);
+
+                float costFromThisNode = topNode.g + (float) connection.Troops;
+
+                //no need for heuristic since we just want to reach a nation owned by the player
+                if (connectionDijkstraNode == null)
+                {
+                    connectionDijkstraNode = new DijkstraNode(realConnection);
+                    connectionDijkstraNode.g = costFromThisNode;
+                    connectionDijkstraNode.nodeUsedToReachThisNode = topNode;
+                    toExploreList.Add(connectionDijkstraNode);
+                }
+                else if (costFromThisNode < connectionDijkstraNode.g)
+                {
+                    connectionDijkstraNode.nodeUsedToReachThisNode = topNode;
+                    connectionDijkstraNode.g = costFromThisNode;
+                }
+            }
+        }
+        return null;
+    }
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LoadLevel : MonoBehaviour 
+{
+    public string level;
+
+    void Update ()
+    {
+        Application.LoadLevel(level);
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Map : MonoBehaviour {
+	public static int TOTAL_MAPS = 7;
+	
+	[HideInInspector]
+	public int mapId;
+	
+	public Nation[] nations;
+	
+	public Continent[] continents;
+	
+	public int initialReinforcementCount;
+	
+	public int minimumReinforcementCount;
+	
+	void Awake() {
+		Nation[] _nations = FindObjectsOfType(typeof(Nation)) as Nation[];
+		int[] ids = new int[_nations.Length];
+		for (int i = 0; i < ids.Length; i++) {
+			ids[i] = _nations[i].nationId;
+		}
+		
+		// Sort nations by ids for optimization in searches:
+		Array.Sort(ids, _nations);
+		
+		nations = _nations;
+		
+		foreach (Continent continent in continents) {
+			foreach (Nation nation in continent.nations) {
+				nation.continent = continent;
+			}
+		}
+	}
+	
+	public bool AllNationsHaveOwner() {
+		foreach(Nation nation in nations) {
+			if (nation.Owner == null) {
+				return false;
+			}
+		}
+		return true;
+	}
+	
+	public List<Continent> GetContinentsOwnedByPlayer(Player player) {
+		List<Continent> listOfOwnedContinents = new List<Continent>();
+		foreach (Continent continent in this.continents) {
+			bool isOwned = true;
+			foreach (Nation nation in continent.nations) {
+				if (nation.Owner != player) {
+					isOwned = false;
+					break;
+				}
+			}
+			
+			if (isOwned) {
+				listOfOwnedContinents.Add(continent);
+			}
+		}
+		return listOfOwnedContinents;
+	}
+	
+	public Nation GetNationWithId(int nationId) {
+		foreach (Nation nation in this.nations) {
+			if (nation.nationId == nationId) {
+				return nation;
+			}
+		}
+		return null;
+	}
+	
+	public static string NameForMapId(int mapId) {
+		switch(mapId) {
+		case 0: // classic
+			return "Classic World";
+		case 1: // world
+			return "World Domination";
+		case 2: // europe
+			return "European Theater";
+		case 3: // normandy
+			return "Operation Overlord";
+		case 4: // pacific
+			return "Pacific Theater";
+		case 5: // united states
+			return "Home Front";
+		case 6:
+			return "Eastern Front";
+		default:
+			return String.Empty;
+		}
+	}
+	
+	public static string MapPreviewSpriteNameForMapId(int mapId) {
+		switch(mapId) {
+		case 0: // classic
+			return "classicmap";
+		case 1: // world
+			return "worldmap";
+		case 2: // europe
+			return "europemap";
+		case 3: // normandy
+			return "normandymap";
+		case 4: // pacific
+			return "pacificmap";
+		case 5: // united states
+			return "usmap";
+		case 6:
+			return "easternmap";
+		default:
+			return String.Empty;
+		}
+	}
+	
+	public static com.soomla.unity.NonConsumableItem MapPackForMapId(int mapId) {
+		switch(mapId) {
+		case 0: // classic
+			return null;
+		case 1: // world
+			return BloodStoreAssets.MAPPACK1_ITEM;
+		case 2: // europe
+			return BloodStoreAssets.MAPPACK2_ITEM;
+		case 3: // normandy
+			return BloodStoreAssets.MAPPACK2_ITEM;
+		case 4: // pacific
+			return BloodStoreAssets.MAPPACK1_ITEM;
+		case 5: // united states
+			return BloodStoreAssets.MAPPACK2_ITEM;
+		case 6: // eastern
+			return BloodStoreAssets.MAPPACK1_ITEM;
+		default:
+			return null;
+		}
+	}
+	
+	public void UpdateState(Hashtable mapHt) {
+		this.mapId = (int)((double)mapHt["mapId"]);
+		
+		ArrayList _nations = mapHt["nations"] as ArrayList;
+		
+		for (int i = 0; i < nations.Length; i++) {
+			Nation nation = nations[i];
+			
+			Hashtable nationHt = (_nations[i] as Hashtable);
+			
+			nation.UpdateState(nationHt);			
+		}
+	}
+	
+	public void SaveState(Hashtable mapHt) {
+		mapHt["mapId"] = this.mapId;
+		
+		ArrayList _nations = new ArrayList();
+		
+		for (int i = 0; i < nations.Length; i++) {
+			Nation nation = nations[i];
+			
+			Hashtable nationHt = new Hashtable();
+			nation.SaveState(nationHt);
+			
+			_nations.Add(nationHt);
+		}
+		
+		mapHt["nations"] = _nations;
+	}
+	
+	private void CheckConnections() {
+		bool flag = true;
+		foreach (Nation nation in nations) {
+			foreach (Nation connection in nation.connections) {
+				if (!connection.connections.Contains(nation)) {
+					Debug.Log(connection.name + " is not linked to " + nation.name);
+					flag = false;
+				}
+			}
+		}
+		if (flag) {
+			Debug.Log(gameObject.name + ": connections are valid");
+		} else {
+			Debug.Log(gameObject.name + ": connections INVALID");
+		}
+	}
+}
