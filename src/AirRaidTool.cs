@@ -37,7 +37,7 @@ public class AirRaidTool : LocalPlayerTool {
                 selectedNation = nation;
 				
 				PlayerAction action = null;
-				if (card.CardType == CardType.LIGHT_AIR_RAID) {
+				if (card.CardType == CardType.SMALL_AIR_RAID) {
 					action = ActionFactory.Instance.CreateSmallAirRaidAction(localPlayer, selectedNation, card);
 				} else if (card.CardType == CardType.MEDIUM_AIR_RAID) {
 					action = ActionFactory.Instance.CreateMediumAirRaidAction(localPlayer, selectedNation, card);
@@ -46,7 +46,7 @@ public class AirRaidTool : LocalPlayerTool {
 				// Online Play: Send Action to other players
 				if (gameViewController.OnlineGame) {
 					string message = string.Empty;
-					if (card.CardType == CardType.LIGHT_AIR_RAID) {
+					if (card.CardType == CardType.SMALL_AIR_RAID) {
 						message = OnlineMessage.LIGHT_BOMB_MESSAGE;
 					} else if (card.CardType == CardType.MEDIUM_AIR_RAID) {
 						message = OnlineMessage.MEDIUM_BOMB_MESSAGE;

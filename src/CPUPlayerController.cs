@@ -49,7 +49,7 @@ public class CPUPlayerController : MonoBehaviour
 		this.attacksMade = 0;
 
 		Game game = player.game;
-		if (game.RoundType == RoundType.NATION_SELECTION_ROUND)
+		if (game.RoundType == RoundType.SELECT_NATIONS_ROUND)
 		{
 			player.AddActionToQueue(ActionFactory.Instance.CreateSetPlayerPhaseAction(player, 
 				PlayerPhase.NATION_SELECTION));
@@ -61,7 +61,7 @@ public class CPUPlayerController : MonoBehaviour
 		}
 		else if ((game.RoundType == RoundType.FIRST_REINFORCEMENTS_ROUND) || 
 		         (game.RoundType == RoundType.REINFORCEMENT_ROUND) || 
-		         ((game.RoundType == RoundType.ATTACK_ROUND) && (game.GameType == GameType.USE_FIXED_NATIONS_AT_START)))
+		         ((game.RoundType == RoundType.ATTACK_ROUND) && (game.GameType == GameType.INVASION_GAME_TYPE)))
 		{
 			player.AddActionToQueue(ActionFactory.Instance.CreateSetPlayerPhaseAction(player, 
 				PlayerPhase.REINFORCEMENTS));

@@ -176,7 +176,7 @@ public class CreateOfflineGameViewController : MonoBehaviour, IFocusable
 			playerNames.Add(playerNameLabel.text);
 		}
 		hash.Add("PlayerNames", playerNames);
-		hash.Add("GameType", PlayerPrefs.GetInt(GAME_MODE_OPTION, 0) == 0 ? GameType.BATTLEMENT : GameType.FREEFORALL);
+		hash.Add("GameType", PlayerPrefs.GetInt(GAME_MODE_OPTION, 0) == 0 ? GameType.STRATEGIC_GAME_TYPE : GameType.INVASION_GAME_TYPE);
 		hash.Add("SelectNations", PlayerPrefs.GetInt(SELECT_NATIONS_OPTION, 0) == 1);
 		hash.Add("WithCommandCenter", PlayerPrefs.GetInt(COMMAND_CENTER_OPTION, 0) == 1);
 		hash.Add("InitialTroopCount", PlayerPrefs.GetInt(INITIAL_TROOPS_OPTION, 1));

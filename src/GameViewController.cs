@@ -971,7 +971,7 @@ public class GameViewController : MonoBehaviour, IFocusable
             Player player = game.GetActivePlayer();
             List<string> playerMessages = messages[player.playerId];
             if (playerMessages.Count == 0) {
-                if (game.RoundType == RoundType.ASSIGNING_NATION_ROUND) {
+                if (game.RoundType == RoundType.SELECT_NATIONS_ROUND) {
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.SELECT_NATION_TOOL));
                 } else if (game.RoundType == RoundType.COMMAND_CENTER_SELECTION_ROUND) {
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.SET_COMMAND_CENTER_TOOL));
@@ -979,7 +979,7 @@ public class GameViewController : MonoBehaviour, IFocusable
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.PLACE_TROOP_TOOL));
                 } else if (game.RoundType == RoundType.REINFORCEMENT_ROUND) {
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.PLACE_TROOP_TOOL));
-                } else if (game.GameType == GameType.CLASSIC_GAME_TYPE && player.Reinforcements > 0) {
+                } else if (game.GameType == GameType.INVASION_GAME_TYPE && player.Reinforcements > 0) {
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.PLACE_TROOP_TOOL));
                 } else if (player.PlayerPhase == PlayerPhase.ATTACK) {
                     ActivatePlayerTool(GetPlayerTool(PlayerTools.ATTACK_NATION_TOOL));

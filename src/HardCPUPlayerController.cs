@@ -254,7 +254,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 
 		// No Reinforcement in first turn:
 		if (player.Reinforcements == 0 && card == null) {
-			if (game.GameType == GameType.CLASSIC_GAME_TYPE && game.RoundType != RoundType.FIRST_REINFORCEMENTS_ROUND) {
+			if (game.GameType == GameType.INVASION_GAME_TYPE && game.RoundType != RoundType.FIRST_REINFORCEMENTS_ROUND) {
 				// grab cards:
 				player.AddActionToQueue(ActionFactory.Instance.CreateSetPlayerPhaseAction(player, PlayerPhase.PRE_ATTACK_CARDS));
 			} else {

@@ -5,6 +5,13 @@ using UnityEngine;
 
 public class Map : MonoBehaviour {
 	public static int TOTAL_MAPS = 7;
+	public const int CLASSIC_WORLD_MAP_ID = 0;
+	public const int WORLD_DOMINATION_MAP_ID = 1;
+	public const int EUROPEAN_THEATER_MAP_ID = 2;
+	public const int OPERATION_OVERLORD_MAP_ID = 3;
+	public const int PACIFIC_THEATER_MAP_ID = 4;
+	public const int HOME_FRONT_MAP_ID = 5;
+	public const int EASTERN_FRONT_MAP_ID = 6;
 	
 	[HideInInspector]
 	public int mapId;

@@ -1,0 +1,5 @@
+public enum GameType
+{
+	STRATEGIC_GAME_TYPE,
+	INVASION_GAME_TYPE
+}

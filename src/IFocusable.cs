@@ -1,0 +1,4 @@
+public interface IFocusable
+{
+	void Close();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OverlayViewController : MonoBehaviour
+{
+	public void Hide()
+	{
+		NGUITools.SetActive(gameObject, false);
+	}
+}

@@ -1,0 +1,6 @@
+public enum PlayerType
+{
+	HUMAN_PLAYER_TYPE,
+	CPU_PLAYER_TYPE,
+	NONE_PLAYER_TYPE
+}
