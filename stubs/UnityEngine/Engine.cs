@@ -132,9 +132,11 @@ namespace UnityEngine
 			}
 			pending.RemoveAll(o => o.destroyed);
 			int index = sceneOrder.IndexOf(name);
+			bool first = Application.loadedLevel == -1;
 			Application.loadedLevelName = name;
 			Application.loadedLevel = index;
 			build();
+			if (first) return; // Unity sends no OnLevelWasLoaded for the first scene
 			foreach (GameObject go in objects.ToArray()) go.SendMessage("OnLevelWasLoaded", index);
 		}
 
