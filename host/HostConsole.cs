@@ -221,7 +221,7 @@ public class HostConsole : IDisposable
 			if (!go.activeInHierarchy || !Clickable(go)) {
 				continue;
 			}
-			if (string.Equals(go.name, text, StringComparison.OrdinalIgnoreCase)) {
+			if (string.Equals(go.name.Replace(" ", ""), text.Replace(" ", ""), StringComparison.OrdinalIgnoreCase)) {
 				byName = go;
 			} else if (ShowsText(go.transform, text)) {
 				byLabel = go;

@@ -15,7 +15,7 @@ public static partial class Scenes
 		Engine.RegisterScene("Menu", Menu);
 		Engine.RegisterScene("CreateOfflineGame", CreateOfflineGame);
 		Engine.RegisterScene("Game", Game);
-		// TODO "OnlineLobby": register its builder here once src/OnlineLobbyViewController.cs exists.
+		Engine.RegisterScene("OnlineLobby", OnlineLobby);
 		Engine.RegisterResource("English", Text("English.txt"));
 		Engine.RegisterResource("Italian", Text("Italian.txt"));
 		Engine.RegisterResource("Classic World Map", ClassicWorldMap());
@@ -167,6 +167,7 @@ public static partial class Scenes
 		MainMenuViewController main = Make<MainMenuViewController>("Main Menu", ui);
 		OverlayViewController overlay = Make<OverlayViewController>("Overlay", ui);
 		Hidden(overlay.gameObject);
+		Make<RotateSelf>("Spinner", overlay.gameObject).rotationDurationInSeconds = 1;
 		AuthenticateViewController auth = Make<AuthenticateViewController>("Authenticate", ui);
 		RegisterViewController register = Make<RegisterViewController>("Register", ui);
 		SettingsViewController settings = SettingsView(ui);
@@ -308,6 +309,9 @@ public static partial class Scenes
 
 		gvc.cardsViewController = CardsView(ui, gvc);
 		gvc.cancelCardButton = Button("Cancel Card", hud, gvc.cardsViewController, "CancelCard");
+		Label("Cancel Card Label", gvc.cancelCardButton.gameObject, "Cancel Card").gameObject.AddComponent<SplitLines>();
+		UILabel debug = Label("Debug", hud);
+		debug.gameObject.AddComponent<DebugLabel>().label = debug;
 		gvc.infoPanelViewController = InfoPanelView(ui, gvc);
 		gvc.settingsViewController = SettingsView(ui);
 		Button("Quit", gvc.settingsViewController.tweenPosition.gameObject, gvc, "Quit");

@@ -258,6 +258,7 @@ public class GameViewController : MonoBehaviour, IFocusable
         game.UpdateState(gameSettings["Game"] as Hashtable);
         chatViewController.roomId = game.GameId;
 
+        ArrayList chatPlayers = new ArrayList();
         foreach (Player player in game.Players) {
             player.game = game;
             messages.Add(player.playerId, new List<string>());
@@ -265,7 +266,9 @@ public class GameViewController : MonoBehaviour, IFocusable
             player.OnActionDidExecuteEvent += HandlePlayerOnActionDidExecuteEvent;
             player.OnPlayerDidEndTurnEvent += HandlePlayerOnPlayerDidEndTurnEvent;                
             player.OnPlayerDidLoseEvent += HandlePlayerOnPlayerDidLoseEvent;
+            if (!IsPlayerLocal(player)) chatPlayers.Add(new Hashtable { { "UserId", (double)player.playerId }, { "Alias", player.playerName } });
         }
+        chatViewController.UpdatePlayerList(chatPlayers);
         
         NGUITools.SetActive(chatButton.gameObject, true);
         UpdatePlayerTool();

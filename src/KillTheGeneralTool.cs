@@ -16,7 +16,7 @@ public class KillTheGeneralTool : LocalPlayerTool {
 		if(nation == null) return;
 		if(selectedNation != null) return;
 		
-		if(nation.Owner != null && nation.Owner != localPlayer && !localPlayer.PlayersUnavailableForAttack.Contains(nation.Owner) && !localPlayer.NationsUnavailableForAttack.Contains(nation)) {
+		if(nation.Owner != null && nation.Owner != localPlayer && !localPlayer.PlayersUnavailableForAttack.Contains(nation.Owner) && !nation.Owner.NationsUnavailableForAttack.Contains(nation)) {
 			selectedNation = nation;
 			
 			KillTheGeneralAction action = ActionFactory.Instance.CreateKillTheGeneralAction(localPlayer, selectedNation, card);
