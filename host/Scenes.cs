@@ -149,7 +149,9 @@ public static partial class Scenes
 		music.AddComponent<MusicManager>();
 		GameObject language = Root("LanguageDetection");
 		language.AddComponent<LanguageDetection>().localization = language.AddComponent<Localization>();
-		Root("FlurryInitializer").AddComponent<FlurryInitializer>();
+		GameObject flurry = Root("FlurryInitializer");
+		flurry.AddComponent<FlurryInitializer>();
+		flurry.AddComponent<DontDestroyOnLoad>();
 		Root("GameServices").AddComponent<GameServices>();
 		GameObject focus = Root("FocusController");
 		focus.AddComponent<FocusController>();

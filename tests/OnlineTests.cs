@@ -22,7 +22,7 @@ public class OnlineTests : SceneTest
 	string url;
 
 	public override void Dispose()
-	{ File.WriteAllText("/tmp/t5/dbg.txt", output.ToString() + "\n----\n" + Text(remoteLog) + "\n----\n" + Text(serverLog) + string.Join("\n", Engine.errors));
+	{
 		foreach (Process p in new[] { remote, server }) {
 			if (p != null && !p.HasExited) {
 				p.Kill(true);
@@ -91,20 +91,24 @@ public class OnlineTests : SceneTest
 	void Meet(string match = "")
 	{
 		StartServer(match);
-		SignIn("a");
 		remote = Start(Path.Combine(AppContext.BaseDirectory, "Host.dll"), "", remoteLog, remoteErrors);
-		Tell("call PlayerPrefs.SetString ServerURL " + url, "click Play Online", "type AuthenticateViewController.usernameField b", "type AuthenticateViewController.passwordField pw", "wait 3");
-		Until(() => Game.Instance != null);
+		SignIn("a");
+		Tell("call PlayerPrefs.SetString ServerURL " + url, "click Play Online", "type AuthenticateViewController.usernameField b", "type AuthenticateViewController.passwordField pw");
+		Until(() => {
+			Tell("wait 0.1");
+			return Game.Instance != null;
+		});
 	}
 
 	// b as a raw websocket client: signs in over HTTP and asks for a match, as the game does.
-	void MeetRaw()
+	HTTP.WebSocket MeetRaw()
 	{
 		StartServer();
 		SignIn("a");
-		Assert.Equal("OnlineLobby", Application.loadedLevelName);
-		OtherDevice("b").Send("{\"Command\":\"FindMatch\"}");
+		HTTP.WebSocket b = OtherDevice("b");
+		b.Send("{\"Command\":\"FindMatch\"}");
 		Until(() => Game.Instance != null);
+		return b;
 	}
 
 	HTTP.WebSocket OtherDevice(string user)
@@ -123,29 +127,20 @@ public class OnlineTests : SceneTest
 		remote.StandardInput.Flush();
 	}
 
-	// The second host's "show" (two players in a game), after a few frames.
-	string RemoteShow()
-	{
-		int mark = Text(remoteLog).Length;
-		Tell("wait 0.5", "show");
-		string shown = null;
-		Assert.True(Poll(() => {
-			string text = Text(remoteLog).Substring(mark);
-			int scene = text.IndexOf("scene ");
-			shown = scene < 0 ? null : text.Substring(scene);
-			return shown != null && (!shown.StartsWith("scene Game") || Regex.Matches(shown, "^player ", RegexOptions.Multiline).Count == 2);
-		}));
-		return shown;
-	}
-
 	// Both hosts run until their "show" agrees (each one's moves have reached the other).
 	void AssertSameGame()
 	{
 		string mine = "", theirs = null;
 		for (int i = 0; i < 30 && mine != theirs; i++) {
-			theirs = RemoteShow();
-			Run("wait 0.5");
+			int mark = Text(remoteLog).Length;
+			Tell("wait 0.4", "show");
+			Run("wait 0.4");
 			mine = Run("show");
+			Assert.True(Poll(() => {
+				string text = Text(remoteLog).Substring(mark);
+				theirs = text.Substring(Math.Max(0, text.IndexOf("scene ")));
+				return theirs.StartsWith("scene ") && (!theirs.StartsWith("scene Game") || Regex.Matches(theirs, "^player ", RegexOptions.Multiline).Count == 2);
+			}));
 		}
 		Assert.Equal(mine, theirs);
 	}
@@ -272,14 +267,72 @@ public class OnlineTests : SceneTest
 	[Fact]
 	public void AnOutOfStepActionAsksForResynchAndForceKickGoesToTheMenu()
 	{
-		MeetRaw();
+		HTTP.WebSocket b = MeetRaw();
 		Game game = Game.Instance;
 		game.map.nations[0].Troops = 9;
-		HTTP.WebSocket b = OtherDevice("b");
-		Until(() => Text(serverLog).Contains("a: Resynch"));
-		Assert.Equal(6, ActionFactory.Instance.lastActionId);
+		// b's message says 5 actions were made; a has seen none.
+		b.Send("{\"Command\":\"GameMessage\",\"MessageType\":\"PlaceTroop\",\"FromUserId\":\"2\",\"MatchId\":1,\"ActionData\":{\"NationId\":1,\"Troops\":1},\"ActionId\":5}");
+		Until(() => ActionFactory.Instance.lastActionId == 6);
+		Assert.Contains("a: Resynch", Text(serverLog));
 		Assert.Equal(1, game.map.nations[0].Troops);
 		Assert.Equal(1, game.map.nations[1].Troops);
+		OtherDevice("a").Send("{\"Command\":\"CloseOtherSession\"}");
+		Await("Alert: Connection lost: your account signed in on another device.");
+		Until(() => Application.loadedLevelName == "Menu", "click OK");
 		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void UnansweredPingsMakeTheClientReconnectAndResynch()
+	{
+		MeetRaw();
+		// Five pings in 15 s, each answered before the next.
+		for (int i = 0; i < 5; i++) {
+			Engine.Run(3);
+			Thread.Sleep(100);
+			Run("wait 0.1");
+		}
+		Assert.DoesNotContain("Reconnecting", output.ToString());
+		Signal(server, "STOP");
+		Engine.Run(13); // four pings, none answered
+		Assert.Contains("Alert: Connection lost. Reconnecting (attempt 1)...", output.ToString());
+		Game.Instance.map.nations[0].Troops = 9;
+		Signal(server, "CONT");
+		Until(() => !AlertViewController.Instance.alertPanel.gameObject.activeSelf);
+		Assert.Contains("a: Resynch", Text(serverLog));
+		Assert.Equal(1, Game.Instance.map.nations[0].Troops);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void QuittingLeavesTheRoomAndTheOtherPlayerWins()
+	{
+		Meet();
+		Tell("wait 1", "click Menu", "click Quit", "wait 1");
+		Await("Alert: b has left the war." + Environment.NewLine + "Alert: Victory! b has left the war.");
+		Assert.True(Poll(() => Text(serverLog).Contains("b: LeaveRoom\nmatch 1 over\nb: JoinLobby\nb: FindMatch")));
+		Player b = PlayerNamed(Game.Instance, "b");
+		Assert.True(b.Lost);
+		Assert.Equal(LostReason.LOST_REASON_DISCONNECT, b.LostReason);
+		string shown = Run("click OK");
+		Assert.Contains("Player: a", shown);
+		Assert.Contains("Player: b", shown);
+		Until(() => Application.loadedLevelName == "OnlineLobby", "click Close Game Over");
+		Assert.Contains("a: LeaveRoom\na: JoinLobby", Text(serverLog));
+		Assert.Empty(Engine.errors);
+		Assert.Equal("", Text(remoteErrors).Trim());
+	}
+
+	[Fact]
+	public void ChatReachesAllOrTheSelectedPlayer()
+	{
+		Meet();
+		Run("click Chat", "type ChatViewController.sendMessageInput hello all", "click b", "type ChatViewController.sendMessageInput psst", "click b");
+		Assert.Contains("Chat Messages: a: hello all | PM to b: psst |", Run("type ChatViewController.sendMessageInput bye all"));
+		Tell("wait 1", "click Chat", "click a", "type ChatViewController.sendMessageInput hi a", "wait 0.5");
+		Await("Chat Messages: a: hello all | PM to b: psst | a: bye all | PM from b: hi a |");
+		Assert.True(Poll(() => Text(remoteLog).Contains("Chat Messages: a: hello all | PM from a: psst | a: bye all | PM to a: hi a |")));
+		Assert.Empty(Engine.errors);
+		Assert.Equal("", Text(remoteErrors).Trim());
 	}
 }
