@@ -137,9 +137,9 @@ public class OfflineGameTests : SceneTest
 		Assert.Contains("Status: Place your troops: " + (left - 1) + " left", Run("tap " + home.nationId));
 		Run("hold " + home.nationId);
 		Assert.InRange(home.Troops, 4, 1 + left);
-		while (game.GetActivePlayer() == me) Run("hold " + home.nationId);
+		for (int i = 0; i < 9 && game.GetActivePlayer() == me; i++) Run("hold " + home.nationId);
 		Assert.Equal(1 + left, home.Troops);
-		while (game.GetActivePlayer() == foe) Run("hold " + foe.NationsOwned[0].nationId);
+		for (int i = 0; i < 9 && game.GetActivePlayer() == foe; i++) Run("hold " + foe.NationsOwned[0].nationId);
 		Assert.Equal(RoundType.FIRST_ATTACK_ROUND, game.RoundType);
 		Assert.Same(me, game.GetActivePlayer());
 
