@@ -23,19 +23,6 @@ public class CardsAndMenusTests : SceneTest
 		return game.Players.Where(p => p != than).OrderBy(p => p.playerName).ElementAt(skip);
 	}
 
-	static Nation N(Game game, string name)
-	{
-		return game.map.nations.First(n => n.name == name);
-	}
-
-	static void Own(Player player, Nation nation, int troops)
-	{
-		if (nation.Owner != null) nation.Owner.NationsOwned.Remove(nation);
-		nation.Owner = player;
-		player.NationsOwned.Add(nation);
-		nation.Troops = troops;
-	}
-
 	static void Give(Player player, params CardType[] types)
 	{
 		foreach (CardType type in types) player.Cards.Add(CardFactory.Instance.PickCard(type));

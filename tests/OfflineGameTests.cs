@@ -9,19 +9,6 @@ public class OfflineGameTests : SceneTest
 {
 	const PlayerType H = PlayerType.HUMAN_PLAYER_TYPE;
 
-	static Nation N(Game game, string name)
-	{
-		return game.map.nations.First(n => n.name == name);
-	}
-
-	static void Own(Player player, Nation nation, int troops)
-	{
-		if (nation.Owner != null) nation.Owner.NationsOwned.Remove(nation);
-		nation.Owner = player;
-		player.NationsOwned.Add(nation);
-		nation.Troops = troops;
-	}
-
 	// A hotseat strategic game of humans in its attack round: the active player owns every nation with 1 troop but those given to the others.
 	Game AttackRound(int humans, out Player me, out Player foe)
 	{

@@ -75,6 +75,20 @@ public abstract class SceneTest : IDisposable
 		return Game.Instance;
 	}
 
+	protected static Nation N(Game game, string name)
+	{
+		return System.Array.Find(game.map.nations, n => n.name == name);
+	}
+
+	// Hands the nation over to the player with that many troops.
+	protected static void Own(Player player, Nation nation, int troops)
+	{
+		if (nation.Owner != null) nation.Owner.NationsOwned.Remove(nation);
+		nation.Owner = player;
+		player.NationsOwned.Add(nation);
+		nation.Troops = troops;
+	}
+
 	protected static Player PlayerNamed(Game game, string name)
 	{
 		return game.Players.Find(p => p.playerName == name);
