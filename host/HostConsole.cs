@@ -140,7 +140,7 @@ public class HostConsole : IDisposable
 
 	static Game CurrentGame()
 	{
-		Game game = UnityEngine.Object.FindObjectOfType(typeof(Game)) as Game;
+		Game game = Game.Instance;
 		return game != null && game.Players != null && game.Players.Count > 0 ? game : null;
 	}
 
