@@ -204,6 +204,9 @@ public class HostConsole : IDisposable
 				}
 				object target = method.IsStatic ? null : Find(type);
 				object result = method.Invoke(target, values);
+				if (result is IEnumerator && target is MonoBehaviour) {
+					((MonoBehaviour)target).StartCoroutine((IEnumerator)result);
+				}
 				if (method.ReturnType != typeof(void) && !(result is IEnumerator)) {
 					output.WriteLine("= " + Describe(result));
 				}

@@ -61,12 +61,14 @@ public class AirRaidTool : LocalPlayerTool {
             } else {
                 NGUITools.PlaySound(errorAudioClip);
                 gameViewController.statusLabel.text = Localization.Localize("SelectNeighborToBombard");
+                return;
             }
         } else {
             // Error
             NGUITools.PlaySound(errorAudioClip);
             if (localPlayer.PlayersUnavailableForAttack.Contains(nation.Owner)) {
                 gameViewController.statusLabel.text = Localization.Localize("CannotBombardAlly");
+                return;
             }
         }
         UpdateUserInterface();

@@ -246,7 +246,7 @@ public class AttackNationTool : LocalPlayerTool {
     }
 
     public override void OnLongPress(Nation nation) {
-        if (selectedNation == null || nation.Owner != localPlayer) {
+        if (selectedNation == null || nation == null || nation.Owner != localPlayer) {
             OnTap(nation);
         }
     }

@@ -155,7 +155,7 @@ public class AuthenticateViewController : MonoBehaviour
 		// Set the cookie
 		if (setCookie != null) {
 			PlayerPrefs.SetString("Username", usernameField.text);
-			PlayerPrefs.SetString("Password", passwordField.text);
+			PlayerPrefs.SetString("Password", string.Empty);
 			PlayerPrefs.SetString("COOKIE", setCookie);
 			PlayerPrefs.Save ();
 

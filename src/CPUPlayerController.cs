@@ -596,6 +596,7 @@ public class CPUPlayerController : MonoBehaviour
 				if ((otherNation.Owner != this.player) && (otherNation.Troops > selNationTroops))
 				{
 					selNation = otherNation;
+					selNationTroops = otherNation.Troops;
 				}	
 			}	
 		}
@@ -626,6 +627,7 @@ public class CPUPlayerController : MonoBehaviour
 				    (player.PlayersUnavailableForAttack.Contains(otherNation.Owner) == false))
 				{
 					selPlayer = otherNation.Owner;
+					selNationTroops = otherNation.Troops;
 				}	
 			}	
 		}
@@ -704,7 +706,7 @@ public class CPUPlayerController : MonoBehaviour
 			int ownerNationConnections = 0;
 			foreach (Nation connection in nation.connections)
 			{
-				if (connection.Owner != null)
+				if ((connection.Owner != null) && (connection.Owner != this.player))
 				{
 					int connectionTroops = connection.Troops;
 					if (connectionTroops > 1)

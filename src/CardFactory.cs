@@ -55,23 +55,23 @@ public class CardFactory : MonoBehaviour {
 
         CardType cardType = CardType.SMALL_AIR_RAID;
 
-        if ( cardsLot <= DRAW_ATTACK_CARD_CHANCE)
+        if ( cardsLot < DRAW_ATTACK_CARD_CHANCE)
         {
-            if (cardChance <= SMALL_AIR_RAID_CHANCE)
+            if (cardChance < SMALL_AIR_RAID_CHANCE)
             {
                 cardType = CardType.SMALL_AIR_RAID;
             }
             else
             {
                 cardChance -= SMALL_AIR_RAID_CHANCE;
-                if (cardChance <= MEDIUM_AIR_RAID_CHANCE)
+                if (cardChance < MEDIUM_AIR_RAID_CHANCE)
                 {
                     cardType = CardType.MEDIUM_AIR_RAID;
                 }
                 else
                 {
                     cardChance -= MEDIUM_AIR_RAID_CHANCE;
-                    if (cardChance <= BIG_AIR_RAID_CHANCE)
+                    if (cardChance < BIG_AIR_RAID_CHANCE)
                     {
                         cardType = CardType.BIG_AIR_RAID;
                     }
@@ -85,23 +85,23 @@ public class CardFactory : MonoBehaviour {
         else
         {
             cardsLot -= DRAW_ATTACK_CARD_CHANCE;
-            if (cardsLot <= DRAW_DEFENSE_CARD_CHANCE)
+            if (cardsLot < DRAW_DEFENSE_CARD_CHANCE)
             {
-                if (cardChance <= SMALL_REINFORCEMENTS_CHANCE)
+                if (cardChance < SMALL_REINFORCEMENTS_CHANCE)
                 {
                     cardType = CardType.SMALL_REINFORCEMENTS;
                 }
                 else
                 {
                     cardChance -= SMALL_REINFORCEMENTS_CHANCE;
-                    if (cardChance <= MEDIUM_REINFORCEMENTS_CHANCE)
+                    if (cardChance < MEDIUM_REINFORCEMENTS_CHANCE)
                     {
                         cardType = CardType.MEDIUM_REINFORCEMENTS;
                     }
                     else
                     {
                         cardChance -= MEDIUM_REINFORCEMENTS_CHANCE;
-                        if (cardChance <= BIG_REINFORCEMENTS_CHANCE)
+                        if (cardChance < BIG_REINFORCEMENTS_CHANCE)
                         {
                             cardType = CardType.BIG_REINFORCEMENTS;
                         }
@@ -114,21 +114,21 @@ public class CardFactory : MonoBehaviour {
             }
             else
             {
-                if (cardChance <= STEAL_CARD_CHANCE)
+                if (cardChance < STEAL_CARD_CHANCE)
                 {
                     cardType = CardType.STEAL_CARD;
                 }
                 else
                 {
                     cardChance -= STEAL_CARD_CHANCE;
-                    if (cardChance <= KILL_THE_GENERAL_CHANCE)
+                    if (cardChance < KILL_THE_GENERAL_CHANCE)
                     {
                         cardType = CardType.KILL_THE_GENERAL;
                     }
                     else
                     {
                         cardChance -= KILL_THE_GENERAL_CHANCE;
-                        if (cardChance <= FORCED_ALIANCE_CHANCE)
+                        if (cardChance < FORCED_ALIANCE_CHANCE)
                         {
                             cardType = CardType.FORCED_ALIANCE;
                         }

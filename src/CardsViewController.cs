@@ -235,6 +235,7 @@ public class CardsViewController : MonoBehaviour, IFocusable
 			this.useCardButton.isEnabled = false;
 			break;
 		case CardType.FORCED_ALIANCE:
+			this.useCardButton.isEnabled = false;
 			bool allDefeated = true;
 			foreach (Player p in game.Players) 
 			{

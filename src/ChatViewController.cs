@@ -158,10 +158,10 @@ public class ChatViewController : MonoBehaviour, IFocusable
 
 		if (toUserId != 0) {
 			string targetAlias = GetUserAlias(toUserId);
-			string newMessage = string.Format (chatMessagesLabel.text + "PM to {0}: {1}\n", targetAlias, text);
+			string newMessage = chatMessagesLabel.text + string.Format ("PM to {0}: {1}\n", targetAlias, text);
 			chatMessagesLabel.text = newMessage;
 		} else {
-			string newMessage = string.Format (chatMessagesLabel.text + "{0}: {1}\n", Online.localUserAlias, text);
+			string newMessage = chatMessagesLabel.text + string.Format ("{0}: {1}\n", Online.localUserAlias, text);
 			chatMessagesLabel.text = newMessage;
 		}
 		sendMessageInput.text = string.Empty;
@@ -176,12 +176,12 @@ public class ChatViewController : MonoBehaviour, IFocusable
 		string newMessage = null;
 		if(to != 0) {
 			if(to == Online.localUserId) {
-				newMessage = string.Format (chatMessagesLabel.text + "PM from {0}: {1}\n", from, text);
+				newMessage = chatMessagesLabel.text + string.Format ("PM from {0}: {1}\n", from, text);
 			} else {
 				newMessage = chatMessagesLabel.text;
 			}
 		} else {
-			newMessage = string.Format (chatMessagesLabel.text + "{0}: {1}\n", from, text);
+			newMessage = chatMessagesLabel.text + string.Format ("{0}: {1}\n", from, text);
 		}
 		chatMessagesLabel.text = newMessage;
 	}

@@ -55,6 +55,13 @@ public class Dijkstra {
         while (toExploreList.Count > 0)
         {
             DijkstraNode topNode = toExploreList[0];
+            foreach (DijkstraNode node in toExploreList)
+            {
+                if (node.g < topNode.g)
+                {
+                    topNode = node;
+                }
+            }
 
             if (topNode.n.Owner == player)
             {

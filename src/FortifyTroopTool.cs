@@ -137,6 +137,7 @@ public class FortifyTroopTool : LocalPlayerTool
 	
 	public override void OnTap (Nation nation)
 	{
+		if(nation == null) return;
 		if(selectedNation == null) {
 			if(nation.Owner == localPlayer && nation.HasFriendlyConnection()) {
 				if(nation.NumberOfTroopsAvailableForMovement > 0) {

@@ -421,6 +421,7 @@ public class Game : MonoBehaviour {
         withCommandCenter = (bool)gameHt["withCommandCenter"];
         maxDefendingDice = (int)(double)gameHt["maxDefendingDice"];
         initialTroopCountPerNation = (int)(double)gameHt["initialTroopCountPerNation"];
+        finished = (bool)gameHt["finished"];
 
         playersTurnIndex = (int)(double)gameHt["playersTurnIndex"];
         roundNumber = (int)(double)gameHt["roundNumber"];

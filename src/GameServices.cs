@@ -50,6 +50,7 @@ public class GameServices : MonoBehaviour
 		Debug.Log("OnSignInFailed error=" + error);
 		
 		connected = false;
+		successCallback = null;
 		
 		if(failureCallback != null) {
 			failureCallback();
@@ -64,6 +65,7 @@ public class GameServices : MonoBehaviour
 		email = data[0];
 		alias = data[1];
 		connected = true;
+		failureCallback = null;
 		
 		if(successCallback != null) {
 			successCallback();

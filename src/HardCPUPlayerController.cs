@@ -22,12 +22,12 @@ public class HardCPUPlayerController : CPUPlayerController {
 			}
 			// if none was found then pick a random continent to conquer
 			if (selectedContinent == null) {
-				int randomIndex = Random.Range(0, continentsToConquer.Count - 1);
+				int randomIndex = Random.Range(0, continentsToConquer.Count);
 				selectedContinent = continentsToConquer[randomIndex].continent;
 			}
 		}
 		else { // there are no continents owned or continents to conquer								
-			int randomIndex = Random.Range(0, player.NationsOwned.Count - 1);
+			int randomIndex = Random.Range(0, player.NationsOwned.Count);
 			selectedContinent = player.NationsOwned[randomIndex].continent;
 		}
 		
@@ -45,7 +45,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 			}
 		}
 		
-		int randomIndex = Random.Range(0, nationsOwnedByPlayer.Count - 1);
+		int randomIndex = Random.Range(0, nationsOwnedByPlayer.Count);
 		
 		Nation randomNation = nationsOwnedByPlayer[randomIndex];
 		return randomNation;
@@ -124,7 +124,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 					if (nationUsedToAttack.HasIntercontinentalConnection()) {
 						foreach (Continent coo in continentsOwned) {
 							if (coo.nations.Contains(nationUsedToAttack)) {
-								minimumTroopsToFight += Random.Range(1, 2);
+								minimumTroopsToFight += Random.Range(1, 3);
 								break;
 							}
 						}

@@ -32,8 +32,10 @@ public class KillTheGeneralTool : LocalPlayerTool {
 			NGUITools.PlaySound(errorAudioClip);
 			if(localPlayer.PlayersUnavailableForAttack.Contains(nation.Owner)){
 				gameViewController.statusLabel.text = Localization.Localize("CannotKillAlly");
+				return;
 			}else if(nation.Owner != null && nation.Owner.NationsUnavailableForAttack.Contains(nation)){
 				gameViewController.statusLabel.text = Localization.Localize("GeneralDead");
+				return;
 			}
 		}
 		UpdateUserInterface();

@@ -37,6 +37,7 @@ public class NuclearTool : LocalPlayerTool {
 			NGUITools.PlaySound(errorAudioClip);
 			if(localPlayer.PlayersUnavailableForAttack.Contains(nation.Owner)){
 				gameViewController.statusLabel.text = Localization.Localize("CannotBombardAlly");
+				return;
 			}
 		}
 		UpdateUserInterface();

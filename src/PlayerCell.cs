@@ -45,6 +45,7 @@ public class PlayerCell : MonoBehaviour {
 			selectedCell = this;
 		} else {
 			controller.PlayerUnSelected(userId);
+			selectedCell = null;
 		}
 	}
 	

@@ -431,6 +431,8 @@ public class CardsAndMenusTests : SceneTest
 		Assert.True(usable(CardType.FORCED_ALIANCE));
 
 		Assert.True(usable(CardType.DEFENSE_BONUS));
+		me.PlayersUnavailableForAttack.AddRange(new[] { a, b });
+		Assert.False(usable(CardType.FORCED_ALIANCE)); // a and b already allies of mine
 		me.PlayerPhase = PlayerPhase.FORTIFY;
 		Assert.False(usable(CardType.DEFENSE_BONUS));
 		Assert.Empty(Engine.errors);
@@ -447,9 +449,12 @@ public class CardsAndMenusTests : SceneTest
 		Give(me, CardType.SMALL_AIR_RAID, CardType.KILL_THE_GENERAL, CardType.KILL_THE_GENERAL, CardType.SMALL_REINFORCEMENTS, CardType.FORCED_ALIANCE);
 		Run("call GameViewController.UpdatePlayerTool");
 
-		Assert.Contains("Status: You can only bombard a nation next to yours", Run("click Cards", "click Use Card", "tap Peru"));
+		UILabel status = Find<GameViewController>().statusLabel;
+		Run("click Cards", "click Use Card", "tap Peru");
+		Assert.Equal("You can only bombard a nation next to yours", status.text);
 		me.PlayersUnavailableForAttack.Add(foe);
-		Assert.Contains("Status: You cannot bombard an ally", Run("tap Ukraine"));
+		Run("tap Ukraine");
+		Assert.Equal("You cannot bombard an ally", status.text);
 		me.PlayersUnavailableForAttack.Clear();
 		Run("tap Egypt", "tap Ukraine");
 		Assert.Null(N(game, "Ukraine").Owner);

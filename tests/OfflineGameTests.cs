@@ -206,6 +206,36 @@ public class OfflineGameTests : SceneTest
 	}
 
 	[Fact]
+	public void CpuWhoseCommandCentreWasTakenAttacksAlongTheCheapestPathBack()
+	{
+		Game game = OfflineGame(GameType.INVASION_GAME_TYPE, false, true, 2, H, PlayerType.CPU_PLAYER_TYPE);
+		Player me = game.Players.First(p => p.GetComponent<CPUPlayerController>() == null), cpu = game.Players.First(p => p != me);
+		for (int i = 0; i < 20 && game.GetActivePlayer() != me; i++) Run("wait 1");
+		game.RoundType = RoundType.ATTACK_ROUND;
+		me.PlayerPhase = PlayerPhase.ATTACK;
+		foreach (Nation n in game.map.nations) Own(me, n, 50);
+		me.CommandCenterLocation = N(game, "Alaska");
+		cpu.CommandCenterLocation = N(game, "Venezuela");
+		// Venezuela is reached through Central America (10 troops) or, cheaper, through Peru (1 troop).
+		Own(cpu, N(game, "Western United States"), 2);
+		Own(cpu, N(game, "Argentina"), 2);
+		N(game, "Central America").Troops = 10;
+		N(game, "Peru").Troops = 1;
+		Run("call GameViewController.UpdatePlayerTool");
+		Assert.Matches("^attack Argentina -> Peru", Run("click Fortify", "click Done", "wait 10").Split('\n').First(l => l.StartsWith("attack ")));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void CallStartsACoroutineAsASceneButtonDoes()
+	{
+		Scenes.Boot("Menu");
+		Countdown countdown = new GameObject("Countdown").AddComponent<Countdown>();
+		Run("call Countdown.Tick");
+		Assert.True(countdown.done);
+	}
+
+	[Fact]
 	public void DiceDeckShowsEachAttacksDiceUnlessTurnedOff()
 	{
 		Player me, foe;
@@ -232,5 +262,16 @@ public class OfflineGameTests : SceneTest
 		Assert.Matches("attack Brazil -> North Africa, losses", Run("tap North Africa", "wait 2"));
 		Assert.All(deck.attackDiceSprites.Concat(deck.defendDiceSprites), die => Assert.Equal("", die.spriteName));
 		Assert.Empty(Engine.errors);
+	}
+}
+
+public class Countdown : MonoBehaviour
+{
+	public bool done;
+
+	System.Collections.IEnumerator Tick()
+	{
+		yield return null;
+		done = true;
 	}
 }

@@ -187,7 +187,7 @@ public class OnlineTests : SceneTest
 		Until(() => Application.loadedLevelName == "OnlineLobby", "type AuthenticateViewController.passwordField pw");
 		Assert.StartsWith("session=", PlayerPrefs.GetString("COOKIE"));
 		Assert.Equal("a", PlayerPrefs.GetString("Username"));
-		Assert.Equal("pw", PlayerPrefs.GetString("Password"));
+		Assert.Equal("", PlayerPrefs.GetString("Password")); // the password is not kept
 		Assert.Equal(1, Online.localUserId);
 		Until(() => Text(serverLog).Contains("a: FindMatch"));
 		Assert.Matches("a signed in.*\na: CloseOtherSession\na: JoinLobby\na: FindMatch", Text(serverLog));
@@ -332,6 +332,9 @@ public class OnlineTests : SceneTest
 		Tell("wait 1", "click Chat", "click a", "type ChatViewController.sendMessageInput hi a", "wait 0.5");
 		Await("Chat Messages: a: hello all | PM to b: psst | a: bye all | PM from b: hi a |");
 		Assert.True(Poll(() => Text(remoteLog).Contains("Chat Messages: a: hello all | PM from a: psst | a: bye all | PM to a: hi a |")));
+		// A third click selects b again; braces in a message are shown as typed.
+		Run("click b", "type ChatViewController.sendMessageInput {tag}", "click b");
+		Assert.Contains("PM to b: {tag} | a: done |", Run("type ChatViewController.sendMessageInput done"));
 		Assert.Empty(Engine.errors);
 		Assert.Equal("", Text(remoteErrors).Trim());
 	}
