@@ -1,4 +1,4 @@
-// Issue 4: cards, messages, game over, save and resume, and the menu's screens, played through the host's console.
+// Cards, messages, game over, save and resume, and the menu's screens, played through the host's console.
 using System;
 using System.IO;
 using System.Linq;

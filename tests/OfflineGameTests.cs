@@ -1,4 +1,4 @@
-// Issue 3: the offline game as a player plays it from the host: boot, set-up screen, game start, a human's turn, CPU games, the dice deck.
+// The offline game as a player plays it from the host: boot, set-up screen, game start, a human's turn, CPU games, the dice deck.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
