@@ -103,8 +103,7 @@ public class AttackAction : PlayerAction {
 			
 			for (int i = 0; i < 3 && attackingNation.Troops > (attackingTroops + 1); i ++)
 			{
-				int j = GetDiceValue(attackingNation.Owner);
-				attackingDice.Add(j);
+				attackingDice.Add(GetDiceValue(attackingNation.Owner));
 				attackingTroops++;
 			}
 			
@@ -119,8 +118,7 @@ public class AttackAction : PlayerAction {
 			
 			for (int i = 0; i < maxDefendingDice && defendingNation.Troops > i; i ++)
 			{
-				int j = GetDiceValue(defendingNation.Owner);
-				defendingDice.Add(j);
+				defendingDice.Add(GetDiceValue(defendingNation.Owner));
 				defendingTroops++;
 			}
 			

@@ -93,10 +93,10 @@ public class AttackNationTool : LocalPlayerTool {
                         angle = 360 - angle;
                     }
 
-                    GameObject a = Instantiate(arrowPrefab) as GameObject;
-                    a.transform.Rotate(Vector3.back * angle);
-                    a.transform.position = dirN * dir.magnitude * 0.5f + selectedNation.TankPosition() + new Vector3(0f, 0f, 0.01f);
-                    arrows.Add(a);
+                    GameObject arrow = Instantiate(arrowPrefab) as GameObject;
+                    arrow.transform.Rotate(Vector3.back * angle);
+                    arrow.transform.position = dirN * dir.magnitude * 0.5f + selectedNation.TankPosition() + new Vector3(0f, 0f, 0.01f);
+                    arrows.Add(arrow);
                 }
             }
         }

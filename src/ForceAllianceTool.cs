@@ -60,9 +60,9 @@ public class ForceAllianceTool : LocalPlayerTool {
                 playerColor.spriteName = "player_select_player" + (player.colorId + 1) + "@2x";
                 UILabel playerName = playerButton.GetComponentInChildren<UILabel>();
                 playerName.text = player.playerName;
-                UIButtonMessage b = playerButton.GetComponent<UIButtonMessage>();
-                b.functionName = "SelectPlayer";
-                b.target = gameObject;
+                UIButtonMessage buttonMessage = playerButton.GetComponent<UIButtonMessage>();
+                buttonMessage.functionName = "SelectPlayer";
+                buttonMessage.target = gameObject;
                 playerButton.transform.parent = buttonGrid.transform;
                 playerButton.transform.localScale = Vector3.one;
                 playerButtons.Add(playerButton);

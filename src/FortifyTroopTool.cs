@@ -111,15 +111,15 @@ public class FortifyTroopTool : LocalPlayerTool
 			foreach(Nation nation in selectedNation.connections) {
 				if (nation.Owner != localPlayer) continue;
 
-				Vector3 dirAttackingNation = nation.TankPosition() - selectedNation.TankPosition();
+				Vector3 targetDir = nation.TankPosition() - selectedNation.TankPosition();
 				GameObject arrow = arrows[i];
 				
-				if(Mathf.Abs(dirAttackingNation.magnitude) > 2.0f) {
-					float angle = dirAttackingNation.x > 0 ? 270 : 90;
+				if(Mathf.Abs(targetDir.magnitude) > 2.0f) {
+					float angle = targetDir.x > 0 ? 270 : 90;
 					arrow.transform.localEulerAngles = Vector3.back * angle;
-					arrow.transform.position = -dirAttackingNation.normalized*0.2f + selectedNation.TankPosition() + new Vector3(0, 0, 0.01f);
+					arrow.transform.position = -targetDir.normalized*0.2f + selectedNation.TankPosition() + new Vector3(0, 0, 0.01f);
 				} else {
-					Vector3 forward = dirAttackingNation.normalized;
+					Vector3 forward = targetDir.normalized;
 					
 					Vector3 up = Vector3.up;			
 					float angle = 180 * Mathf.Acos(Vector3.Dot(up, forward)) / Mathf.PI;
@@ -127,7 +127,7 @@ public class FortifyTroopTool : LocalPlayerTool
 						angle = 360 - angle;
 					
 					arrow.transform.localEulerAngles = Vector3.back * angle;
-					arrow.transform.position = forward*dirAttackingNation.magnitude*0.5f + selectedNation.TankPosition() + new Vector3(0,0,0.01f);
+					arrow.transform.position = forward*targetDir.magnitude*0.5f + selectedNation.TankPosition() + new Vector3(0,0,0.01f);
 				}
 				
 				i++;

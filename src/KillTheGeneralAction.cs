@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Holoville.HOTween.Core;
 
 public class KillTheGeneralAction : PlayerAction {
 	public AudioClip audioClip;
@@ -37,8 +36,8 @@ public class KillTheGeneralAction : PlayerAction {
 		
 		List<Holoville.HOTween.Tweener> tweeners = tweenComponent.generatedTweeners; 
 		foreach ( Holoville.HOTween.Tweener tweener in tweeners )
-			if ( ( (ABSTweenComponent)tweener ).id.Equals( "0" ) ) {
-				( (ABSTweenComponent)tweener ).Play();
+			if ( tweener.id.Equals( "0" ) ) {
+				tweener.Play();
 			}
 				
 		NGUITools.PlaySound(audioClip);

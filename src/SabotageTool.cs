@@ -25,8 +25,7 @@ public class SabotageTool : LocalPlayerTool {
 	{
 		base.OnEnable ();
 
-        int buttonChildCount = buttonGrid.transform.childCount;
-        if (buttonChildCount > 0)
+        if (buttonGrid.transform.childCount > 0)
         {
             List<Transform> buttonsToDestroy = new List<Transform>();
             foreach (Transform child in buttonGrid.transform)

@@ -101,20 +101,20 @@ public class StealCardTool : LocalPlayerTool
 
 		this.selectedPlayer = players[playerButtonIndex];
 		
-		Card card = selectedPlayer.Cards[Random.Range(0, selectedPlayer.Cards.Count)];
+		Card cardToSteal = selectedPlayer.Cards[Random.Range(0, selectedPlayer.Cards.Count)];
 		
 		//Then play stealing it.
 		
 		StealCardAction action = ActionFactory.Instance.CreateStealCardAction(localPlayer,
 		                                                                      selectedPlayer,
 		                                                                      this.card,
-		                                                                      card);
+		                                                                      cardToSteal);
 		
 		if(this.gameViewController.OnlineGame)
 		{
 			PlayerActionMessage actionMessage = new PlayerActionMessage(OnlineMessage.STEAL_CARD_MESSAGE, this.localPlayer, action.ActionId);
 			actionMessage.ActionData.Add("StolenFromId", this.selectedPlayer.colorId);
-			actionMessage.ActionData.Add("StolenCardId", card.CardId);
+			actionMessage.ActionData.Add("StolenCardId", cardToSteal.CardId);
 			actionMessage.ActionData.Add("CardId", this.card.CardId);
 			actionMessage.Send();
 		}
