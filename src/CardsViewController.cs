@@ -95,9 +95,9 @@ public class CardsViewController : MonoBehaviour, IFocusable
             gameViewController.cardsButton.isEnabled = false; 
 			break;
 		case CardType.SABOTAGE:
-			SabotageTool stools = gameViewController.GetPlayerTool(PlayerTools.SABOTAGE_TOOL) as SabotageTool;
-			stools.Init(currentCard, gameViewController.Game);
-			gameViewController.ActivatePlayerTool(stools);
+			SabotageTool sabotageTool = gameViewController.GetPlayerTool(PlayerTools.SABOTAGE_TOOL) as SabotageTool;
+			sabotageTool.Init(currentCard, gameViewController.Game);
+			gameViewController.ActivatePlayerTool(sabotageTool);
 			break;
 		case CardType.STEAL_CARD:
 			StealCardTool scTool = gameViewController.GetPlayerTool(PlayerTools.STEAL_CARD_TOOL) as StealCardTool;

@@ -43,7 +43,7 @@ public class ChatViewController : MonoBehaviour, IFocusable
 			}
 		}
 		activeCells.Sort (UIGrid.SortByName);
-		ArrayList removedIds = new ArrayList ();
+		ArrayList removedPlayers = new ArrayList ();
 		int columnCount = 0;
 
 
@@ -60,7 +60,7 @@ public class ChatViewController : MonoBehaviour, IFocusable
 				}
 			}
 			if (!found) {
-				removedIds.Add(cell);
+				removedPlayers.Add(cell);
 				Transform deadCell = null;
 				foreach(Transform child in playerCellList.transform) {
 					if(child.gameObject.GetComponent<PlayerCell>().UserId == oldId) {
@@ -75,8 +75,8 @@ public class ChatViewController : MonoBehaviour, IFocusable
 
 			columnCount++;
 		}
-		foreach (Hashtable removedId in removedIds) {
-			playerList.Remove (removedId);
+		foreach (Hashtable removedPlayer in removedPlayers) {
+			playerList.Remove (removedPlayer);
 		}
 
 		int renameIndex = 0;

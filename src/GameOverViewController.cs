@@ -42,7 +42,7 @@ public class GameOverViewController : MonoBehaviour, IFocusable {
 		foreach( Player player in players ) 
 		{
 			GameObject go = UnityEngine.Object.Instantiate(this.cellPrefab) as GameObject;
-			go.name = string.Empty + idx + ". " + player.playerName;
+			go.name = idx + ". " + player.playerName;
 			go.transform.parent = grid.transform;
 			go.transform.localPosition = Vector3.zero;
 			GameOverCell cell = go.GetComponent<GameOverCell>();
