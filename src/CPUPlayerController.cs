@@ -703,7 +703,7 @@ public class CPUPlayerController : MonoBehaviour
 		if (nationTroops > 0)
 		{
 			int enemyTroops = 0;
-			int ownerNationConnections = 0;
+			int totalEnemyTroops = 0;
 			foreach (Nation connection in nation.connections)
 			{
 				if ((connection.Owner != null) && (connection.Owner != this.player))
@@ -713,12 +713,12 @@ public class CPUPlayerController : MonoBehaviour
 					{			
 						enemyTroops += (connectionTroops - 1);				
 					}							
-					ownerNationConnections += connectionTroops;
+					totalEnemyTroops += connectionTroops;
 				}
 			} // foreach connection
-			if ((ownerNationConnections == 0) || (enemyTroops == 0))
+			if ((totalEnemyTroops == 0) || (enemyTroops == 0))
 			{
-				offenseCapacity = (float) nationTroops;
+				offenseCapacity = nationTroops;
 			}
 			else
 			{
@@ -1088,19 +1088,19 @@ public class CPUPlayerController : MonoBehaviour
 		
 	protected int CalculateTroopsNeededToAttack(Nation nation)
 	{
-		int ownNations = 0;
+		int enemyNations = 0;
 		int troops = 0;
 		foreach (Nation otherNation in nation.connections)
 		{
 			if ((otherNation.Owner != null) && (otherNation.Owner != this.player))
 			{
-				ownNations++;
+				enemyNations++;
 				troops += otherNation.Troops;
 			}
 		}
-		if (ownNations > 0)
+		if (enemyNations > 0)
 		{
-			return (int)(((float)troops * 3) / ((float)ownNations));
+			return (int)(((float)troops * 3) / ((float)enemyNations));
 		}
 		return 0;
 	}

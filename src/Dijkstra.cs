@@ -49,9 +49,7 @@ public class Dijkstra {
         toExploreList.Clear();
         shortestPathTree.Clear();
 
-        DijkstraNode dijkstraNode = new DijkstraNode(destination);
-
-        toExploreList.Add(dijkstraNode);
+        toExploreList.Add(new DijkstraNode(destination));
         while (toExploreList.Count > 0)
         {
             DijkstraNode topNode = toExploreList[0];
@@ -73,21 +71,20 @@ public class Dijkstra {
 
             foreach(Nation connection in topNode.n.connections)
             {
-                Nation realConnection = connection;
-                DijkstraNode connectionDijkstraNode = FindDijkstraNodeWithNation(realConnection, shortestPathTree);
+                DijkstraNode connectionDijkstraNode = FindDijkstraNodeWithNation(connection, shortestPathTree);
                 if (connectionDijkstraNode != null)
                 {
                     continue;
                 }
 
-                connectionDijkstraNode = FindDijkstraNodeWithNation(realConnection, toExploreList);
+                connectionDijkstraNode = FindDijkstraNodeWithNation(connection, toExploreList);
 
-                float costFromThisNode = topNode.g + (float) connection.Troops;
+                float costFromThisNode = topNode.g + connection.Troops;
 
                 //no need for heuristic since we just want to reach a nation owned by the player
                 if (connectionDijkstraNode == null)
                 {
-                    connectionDijkstraNode = new DijkstraNode(realConnection);
+                    connectionDijkstraNode = new DijkstraNode(connection);
                     connectionDijkstraNode.g = costFromThisNode;
                     connectionDijkstraNode.nodeUsedToReachThisNode = topNode;
                     toExploreList.Add(connectionDijkstraNode);

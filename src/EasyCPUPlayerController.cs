@@ -32,10 +32,10 @@ public class EasyCPUPlayerController : CPUPlayerController {
         int troopsNeededToDefendCommandCenter = CalculateTroopsNeededToDefend(player.CommandCenterLocation);
         if (player.CommandCenterLocation != null && player.CommandCenterLocation.Owner == player && troopsNeededToDefendCommandCenter > 0)
         {
-            bool usingAttackCard = false;
+            bool usingReinforcementCard = false;
             if (card != null) //if has card, use it
             {
-                usingAttackCard = true;
+                usingReinforcementCard = true;
                 switch (card.CardType)
                 {
                     case CardType.SMALL_REINFORCEMENTS:
@@ -59,7 +59,7 @@ public class EasyCPUPlayerController : CPUPlayerController {
                 int troopCount = Mathf.Min(troopsNeededToDefendCommandCenter, player.Reinforcements);
                 player.AddActionToQueue(ActionFactory.Instance.CreatePlaceTroopAction(player, player.CommandCenterLocation, troopCount));
             }
-            return (usingAttackCard);
+            return (usingReinforcementCard);
         }
 
         //place troops in continent most taken over
@@ -91,10 +91,10 @@ public class EasyCPUPlayerController : CPUPlayerController {
                 }
             }
 
-            bool usingAttackCard = false;
+            bool usingReinforcementCard = false;
             if (card != null) //use card
             {
-                usingAttackCard = true;
+                usingReinforcementCard = true;
                 switch (card.CardType)
                 {
                     case CardType.SMALL_REINFORCEMENTS:
@@ -117,7 +117,7 @@ public class EasyCPUPlayerController : CPUPlayerController {
             {
                 player.AddActionToQueue(ActionFactory.Instance.CreatePlaceTroopAction(player, mostThreatenedNation, Mathf.Min(player.Reinforcements, 1)));
             }
-            return (usingAttackCard);
+            return (usingReinforcementCard);
         }
 
         List<ContinentToConquer> continentsToConquer = GetContinentsToConquer();
@@ -214,10 +214,10 @@ public class EasyCPUPlayerController : CPUPlayerController {
             }
         }
 
-        bool usedAttackCard = false;
+        bool usedReinforcementCard = false;
         if (card != null) //use card
         {
-            usedAttackCard = true;
+            usedReinforcementCard = true;
             switch (card.CardType) 
             {
                 case CardType.SMALL_REINFORCEMENTS:
@@ -240,7 +240,7 @@ public class EasyCPUPlayerController : CPUPlayerController {
         {
             player.AddActionToQueue(ActionFactory.Instance.CreatePlaceTroopAction(player, nationToReinforce, Mathf.Min(player.Reinforcements, troopsToAttack)));
         }
-        return (usedAttackCard);
+        return (usedReinforcementCard);
     }
 
     protected override void ThinkAboutMovingTroops()

@@ -47,8 +47,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 		
 		int randomIndex = Random.Range(0, nationsOwnedByPlayer.Count);
 		
-		Nation randomNation = nationsOwnedByPlayer[randomIndex];
-		return randomNation;
+		return nationsOwnedByPlayer[randomIndex];
 	}
 	
 	protected override void ThinkAboutMovingTroops() {
@@ -130,10 +129,10 @@ public class HardCPUPlayerController : CPUPlayerController {
 						}
 					}
 					
-					float nationconqueredNeytstotal = Mathf.Max(CalculateTroopsNeededToAttack(conqueredNationInLastAttack), CalculateTroopsNeededToDefend(conqueredNationInLastAttack));
+					float troopsNeededAtConqueredNation = Mathf.Max(CalculateTroopsNeededToAttack(conqueredNationInLastAttack), CalculateTroopsNeededToDefend(conqueredNationInLastAttack));
 					int nationTroops = nationUsedToAttack.Troops;
 					
-					if (nationTroops > minimumTroopsToFight && nationconqueredNeytstotal > 0) {
+					if (nationTroops > minimumTroopsToFight && troopsNeededAtConqueredNation > 0) {
 						int extraTroopsAbleToSend = (int)(nationTroops - minimumTroopsToFight - 1);
 						
 						if (game.GameType == GameType.STRATEGIC_GAME_TYPE) {
@@ -385,7 +384,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 		
 			int maximumTotalRequirements = 0;
 		
-			int minimumTotalRequirements = 0;
+			int maximumEnemyTroopsTrans = 0;
 		
 			int troopsToMove = 0;
 		
@@ -414,10 +413,10 @@ public class HardCPUPlayerController : CPUPlayerController {
 							maximumTotalRequirements = enemyTroops;
 							troopsToMove = attackRequirements;
 							nationToPlaceTroops = nation;
-						} else if (enemyTroops == maximumTotalRequirements && enemyTroopsTrans > minimumTotalRequirements) {
+						} else if (enemyTroops == maximumTotalRequirements && enemyTroopsTrans > maximumEnemyTroopsTrans) {
 							nationToPlaceTroops = nation;
 							troopsToMove = attackRequirements;
-							minimumTotalRequirements = enemyTroopsTrans;
+							maximumEnemyTroopsTrans = enemyTroopsTrans;
 						}
 					}
 				}

@@ -200,14 +200,14 @@ public class MediumCPUPlayerController : CPUPlayerController
 			continentInDangerOfBeingLost = GetContinentInMostDangerousSituation (continentsOwnedByPlayer);
 		}
 		if (continentInDangerOfBeingLost != null) {
-			Nation middleContinent = null;
-			int numberOfTroopsMiddle = 0;
+			Nation mostThreatenedNation = null;
+			int mostTroopsToDefend = 0;
 			foreach (Nation nat in continentInDangerOfBeingLost.nations) {
 				if (nat.Owner == player && nat.HasIntercontinentalConnection()) {
 					int troopsNeededToDefend = CalculateTroopsNeededToDefend (nat);
-					if (troopsNeededToDefend > numberOfTroopsMiddle) {
-						middleContinent = nat;
-						numberOfTroopsMiddle = troopsNeededToDefend;
+					if (troopsNeededToDefend > mostTroopsToDefend) {
+						mostThreatenedNation = nat;
+						mostTroopsToDefend = troopsNeededToDefend;
 					}
 				}
 			}
@@ -217,17 +217,17 @@ public class MediumCPUPlayerController : CPUPlayerController
 				cardWasUsed = true;
 				switch (card.CardType) {
 				case CardType.SMALL_REINFORCEMENTS:
-					player.AddActionToQueue (ActionFactory.Instance.CreateSmallReinforcementAction (player, middleContinent, card));
+					player.AddActionToQueue (ActionFactory.Instance.CreateSmallReinforcementAction (player, mostThreatenedNation, card));
 					break;
 				case CardType.MEDIUM_REINFORCEMENTS:
-					player.AddActionToQueue (ActionFactory.Instance.CreateMediumReinforcementAction (player, middleContinent, card));
+					player.AddActionToQueue (ActionFactory.Instance.CreateMediumReinforcementAction (player, mostThreatenedNation, card));
 					break;
 				case CardType.BIG_REINFORCEMENTS:
-					player.AddActionToQueue (ActionFactory.Instance.CreateBigReinforcementAction (player, middleContinent, card));
+					player.AddActionToQueue (ActionFactory.Instance.CreateBigReinforcementAction (player, mostThreatenedNation, card));
 					break;
 				}
 			} else {
-				player.AddActionToQueue (ActionFactory.Instance.CreatePlaceTroopAction (player, middleContinent, Mathf.Min (player.Reinforcements, 1)));
+				player.AddActionToQueue (ActionFactory.Instance.CreatePlaceTroopAction (player, mostThreatenedNation, Mathf.Min (player.Reinforcements, 1)));
 			}
 			return cardWasUsed;
 		}
@@ -259,9 +259,9 @@ public class MediumCPUPlayerController : CPUPlayerController
 		if (continentToThinkAbout != null) {
 			foreach (Nation n in continentToThinkAbout.nations) {
 				if (n.Owner == player) {
-					int troopsForDefense = CalculateTroopsNeededToAttack (n);
+					int troopsNeededToAttack = CalculateTroopsNeededToAttack (n);
 					//if there are troops to attack then there is a border we can attack
-					if (troopsForDefense > 0) {
+					if (troopsNeededToAttack > 0) {
 						int troopsMainland = 0;
 						int troopsOtherContinent = 0;
 						foreach (Nation connection in n.connections) {
@@ -275,11 +275,11 @@ public class MediumCPUPlayerController : CPUPlayerController
 						}
 						if (troopsMainland > bestTroopsForAttacking) {
 							bestTroopsForAttacking = troopsMainland;
-							troopsForBestDefending = troopsForDefense;
+							troopsForBestDefending = troopsNeededToAttack;
 							bestDefendAndAttack = n;
 						} else if (troopsMainland == bestTroopsForAttacking && troopsOtherContinent > bestTroopsForDefending) {
 							bestDefendAndAttack = n;
-							troopsForBestDefending = troopsForDefense;
+							troopsForBestDefending = troopsNeededToAttack;
 							bestTroopsForDefending = troopsOtherContinent;
 						}
 					}
@@ -293,17 +293,17 @@ public class MediumCPUPlayerController : CPUPlayerController
 		if (bestDefendAndAttack == null) {
 			
 			int maxExitConnections = 0;
-			foreach (Nation conn in player.NationsOwned) {
+			foreach (Nation ownedNation in player.NationsOwned) {
 				
 				int exitConnCount = 0;
-				foreach (Nation nation in conn.connections) {
-					if (nation.Owner != player) {
+				foreach (Nation connection in ownedNation.connections) {
+					if (connection.Owner != player) {
 						exitConnCount++;
 					}
 				}
 				
 				if (exitConnCount > maxExitConnections) {
-					bestDefendAndAttack = conn; 
+					bestDefendAndAttack = ownedNation; 
 					troopsForBestDefending = player.Reinforcements;
 					maxExitConnections = exitConnCount;
 				}
