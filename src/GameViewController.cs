@@ -201,8 +201,7 @@ public class GameViewController : MonoBehaviour, IFocusable
         }
         
         // Game settings
-        int gameType = (int)gameSettings["GameType"];
-        game.GameType = (GameType)gameType;
+        game.GameType = (GameType)(int)gameSettings["GameType"];
         bool selectNations = (bool)gameSettings["SelectNations"];
         game.SelectNations = selectNations;
         int initialTroopCount = (int)gameSettings["InitialTroopCount"];
@@ -242,11 +241,9 @@ public class GameViewController : MonoBehaviour, IFocusable
             }
         }
         
-        bool withCommandCenter = (bool)gameSettings["WithCommandCenter"];
-        game.WithCommandCenter = withCommandCenter;
+        game.WithCommandCenter = (bool)gameSettings["WithCommandCenter"];
         
-        int MaxDefendingDice = (int)gameSettings["MaxDefendingDice"];
-        game.MaxDefendingDice = MaxDefendingDice;
+        game.MaxDefendingDice = (int)gameSettings["MaxDefendingDice"];
         
         NGUITools.SetActive(chatButton.gameObject, false);
         game.StartGame();
@@ -748,9 +745,9 @@ public class GameViewController : MonoBehaviour, IFocusable
                 action = ActionFactory.Instance.CreateBigReinforcementAction(fromPlayer, onNation, card);
             } else if (messageType.Equals(OnlineMessage.STEAL_CARD_MESSAGE)) {
                 Player target = game.GetPlayerWithColorId((int)(double)actionData["StolenFromId"]);
-                Card stolenFrom = game.GetCardWithId((int)(double)actionData["StolenCardId"]);
-                Card cardId = game.GetCardWithId((int)(double)actionData["CardId"]);
-                action = ActionFactory.Instance.CreateStealCardAction(fromPlayer, target, cardId, stolenFrom);
+                Card cardToSteal = game.GetCardWithId((int)(double)actionData["StolenCardId"]);
+                Card card = game.GetCardWithId((int)(double)actionData["CardId"]);
+                action = ActionFactory.Instance.CreateStealCardAction(fromPlayer, target, card, cardToSteal);
             } else if (messageType.Equals(OnlineMessage.FORCED_ALLIANCE_MESSAGE)) {
                 Player target = game.GetPlayerWithColorId((int)(double)actionData["TargetId"]);
                 Card card = game.GetCardWithId((int)(double)actionData["CardId"]);

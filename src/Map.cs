@@ -81,19 +81,19 @@ public class Map : MonoBehaviour {
 	
 	public static string NameForMapId(int mapId) {
 		switch(mapId) {
-		case 0: // classic
+		case CLASSIC_WORLD_MAP_ID:
 			return "Classic World";
-		case 1: // world
+		case WORLD_DOMINATION_MAP_ID:
 			return "World Domination";
-		case 2: // europe
+		case EUROPEAN_THEATER_MAP_ID:
 			return "European Theater";
-		case 3: // normandy
+		case OPERATION_OVERLORD_MAP_ID:
 			return "Operation Overlord";
-		case 4: // pacific
+		case PACIFIC_THEATER_MAP_ID:
 			return "Pacific Theater";
-		case 5: // united states
+		case HOME_FRONT_MAP_ID:
 			return "Home Front";
-		case 6:
+		case EASTERN_FRONT_MAP_ID:
 			return "Eastern Front";
 		default:
 			return String.Empty;
@@ -102,19 +102,19 @@ public class Map : MonoBehaviour {
 	
 	public static string MapPreviewSpriteNameForMapId(int mapId) {
 		switch(mapId) {
-		case 0: // classic
+		case CLASSIC_WORLD_MAP_ID:
 			return "classicmap";
-		case 1: // world
+		case WORLD_DOMINATION_MAP_ID:
 			return "worldmap";
-		case 2: // europe
+		case EUROPEAN_THEATER_MAP_ID:
 			return "europemap";
-		case 3: // normandy
+		case OPERATION_OVERLORD_MAP_ID:
 			return "normandymap";
-		case 4: // pacific
+		case PACIFIC_THEATER_MAP_ID:
 			return "pacificmap";
-		case 5: // united states
+		case HOME_FRONT_MAP_ID:
 			return "usmap";
-		case 6:
+		case EASTERN_FRONT_MAP_ID:
 			return "easternmap";
 		default:
 			return String.Empty;
@@ -145,12 +145,12 @@ public class Map : MonoBehaviour {
 	public void UpdateState(Hashtable mapHt) {
 		this.mapId = (int)((double)mapHt["mapId"]);
 		
-		ArrayList _nations = mapHt["nations"] as ArrayList;
+		ArrayList nationsHt = mapHt["nations"] as ArrayList;
 		
 		for (int i = 0; i < nations.Length; i++) {
 			Nation nation = nations[i];
 			
-			Hashtable nationHt = (_nations[i] as Hashtable);
+			Hashtable nationHt = (nationsHt[i] as Hashtable);
 			
 			nation.UpdateState(nationHt);			
 		}
@@ -159,7 +159,7 @@ public class Map : MonoBehaviour {
 	public void SaveState(Hashtable mapHt) {
 		mapHt["mapId"] = this.mapId;
 		
-		ArrayList _nations = new ArrayList();
+		ArrayList nationsHt = new ArrayList();
 		
 		for (int i = 0; i < nations.Length; i++) {
 			Nation nation = nations[i];
@@ -167,23 +167,23 @@ public class Map : MonoBehaviour {
 			Hashtable nationHt = new Hashtable();
 			nation.SaveState(nationHt);
 			
-			_nations.Add(nationHt);
+			nationsHt.Add(nationHt);
 		}
 		
-		mapHt["nations"] = _nations;
+		mapHt["nations"] = nationsHt;
 	}
 	
 	private void CheckConnections() {
-		bool flag = true;
+		bool allConnectionsValid = true;
 		foreach (Nation nation in nations) {
 			foreach (Nation connection in nation.connections) {
 				if (!connection.connections.Contains(nation)) {
 					Debug.Log(connection.name + " is not linked to " + nation.name);
-					flag = false;
+					allConnectionsValid = false;
 				}
 			}
 		}
-		if (flag) {
+		if (allConnectionsValid) {
 			Debug.Log(gameObject.name + ": connections are valid");
 		} else {
 			Debug.Log(gameObject.name + ": connections INVALID");

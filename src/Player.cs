@@ -410,10 +410,10 @@ public class Player : MonoBehaviour
 		}
 		
 		cards.Clear ();
-		ArrayList towerOfGoldCards = playerHt ["cards"] as ArrayList;
-		foreach (Hashtable towerOfGoldCard in towerOfGoldCards) {
-			CardType cardType = (CardType) (int)(double)towerOfGoldCard["Type"];
-			int id = (int)(double)towerOfGoldCard["Id"];
+		ArrayList cardsHt = playerHt ["cards"] as ArrayList;
+		foreach (Hashtable cardHt in cardsHt) {
+			CardType cardType = (CardType) (int)(double)cardHt["Type"];
+			int id = (int)(double)cardHt["Id"];
 			Card card = CardFactory.CreateCard (cardType, id);
 			cards.Add(card);
 		}
@@ -482,14 +482,14 @@ public class Player : MonoBehaviour
 			playerHt["commandCenterLocationId"] = commandCenterLocation.nationId;
 		}
 		
-		ArrayList towerOfGoldCards = new ArrayList();
+		ArrayList cardsHt = new ArrayList();
 		foreach (Card card in cards) {
 			Hashtable cardHt = new Hashtable();
 			cardHt["Type"] = (int)card.CardType;
 			cardHt["Id"] = card.CardId;
-			towerOfGoldCards.Add (cardHt);
+			cardsHt.Add (cardHt);
 		}
-		playerHt ["cards"] = towerOfGoldCards;
+		playerHt ["cards"] = cardsHt;
 		
 		playerHt ["numberOfReinforcementsAvailable"] = Reinforcements;
 		
